@@ -64,7 +64,9 @@ public class ServiceTests
 
         string[] raised = Raised(true, delegate(FastReportService service)
         {
+            string[] temp = Directory.GetFiles(Path.GetTempPath());
             service.InitializeService();
+            Assert.Equal(temp, Directory.GetFiles(Path.GetTempPath()));
             file = (string)Registry.GetValue(Key, "FilePath", null);
             Assert.False(File.Exists(left));
             Assert.Equal(data, Path.GetDirectoryName(file));

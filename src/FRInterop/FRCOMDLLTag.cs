@@ -30,7 +30,6 @@ namespace FRInterop {
         }
 
         private static string GenRandomFileName(string path) {
-            Path.GetTempFileName();
             string str;
             string name;
             string fileName;
