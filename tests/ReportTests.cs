@@ -159,6 +159,7 @@ public class ReportTests
         frxDs.BindToReport(report);
         report.LoadReportFromStream(Template(Customers));
 
+        frxDs.BindTableToBand("Orders", report, "NoSuchBand");
         frxDs.BindTableToBand("Orders", report, "MasterData1");
         report.PrepareReport(true);
         frxDs.BindTableToBand("", report, "MasterData1");

@@ -115,7 +115,8 @@ namespace FRInterop {
                     }                    
                 }    
             }
-            Marshal.ReleaseComObject(obj);
+            if (null != obj)
+                Marshal.ReleaseComObject(obj);
             obj = null; 
         }
     }
