@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Data;
 using System.IO;
+using System.Runtime.InteropServices;
 using System.Text;
 using FastReport;
 using FRInterop;
@@ -74,6 +75,17 @@ public class ReportTests
             isPrintingNow, new List<Stream> { Template(Customers), Template(Orders) }));
     }
 
+    // A template that cannot be loaded makes the call throw; Mono's ReleaseComObject answers -1 for
+    // a report that the call has already released.
+    static void AssertReleasedAfterFailure(Action<OnInitReportHandler> show)
+    {
+        TfrxReport shown = null;
+        Assert.Throws<FileNotFoundException>(() => show(delegate(TfrxReport report) { shown = report; }));
+        Assert.Equal(-1, Marshal.ReleaseComObject(shown));
+    }
+
+    static readonly string Missing = Path.Combine(Path.GetTempPath(), Guid.NewGuid() + ".fr3");
+
     [Fact]
     public void ShowReport_PreviewsAllTemplatesAsOneDocumentAndUnbinds()
     {
@@ -116,6 +128,8 @@ public class ReportTests
             customers, orders));
 
         Assert.Equal(Both, shown);
+        AssertReleasedAfterFailure(handler => FastReportService.Instance.ShowReport(handler, null, Data(), true,
+            false, null, Missing));
     }
 
     [Fact]
@@ -149,6 +163,8 @@ public class ReportTests
         Assert.Contains("Text=\"#[Orders.&quot;Id&quot;]\"", Encoding.UTF8.GetString(result.ToArray()));
         Assert.Contains("Stand-in designer opened (MainWindowHandle 42)",
             Output(() => FastReportService.Instance.ShowDesigner(42, Data())));
+        AssertReleasedAfterFailure(handler => FastReportService.Instance.ShowDesigner(handler, null, Data(), null,
+            Missing, result));
     }
 
     [Fact]

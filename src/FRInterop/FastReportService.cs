@@ -232,10 +232,9 @@ namespace FRInterop {
                 }
             } finally {
                 UnLoadReportDataSource(report, ds, bindHandler);
+                Marshal.FinalReleaseComObject(report);
+                report = null;    
             }
-
-            Marshal.FinalReleaseComObject(report);
-            report = null;    
         }
 
         /// <summary>
@@ -282,24 +281,26 @@ namespace FRInterop {
                     bindHandler);
 
             try {
-                if (null != fr3Stream)
-                    report.LoadReportFromStream(fr3Stream);
-                // When both are given, the file loads after the stream and replaces it.
-                if (null != fr3Path)
-                    report.LoadReportFromFile(fr3Path);
-                report.DesignReport();
+                try {
+                    if (null != fr3Stream)
+                        report.LoadReportFromStream(fr3Stream);
+                    // When both are given, the file loads after the stream and replaces it.
+                    if (null != fr3Path)
+                        report.LoadReportFromFile(fr3Path);
+                    report.DesignReport();
+                } finally {
+                    if (null != ds)
+                        UnLoadReportDataSource(report, ds, bindHandler);
+                }
+
+                // Saved after the designer closes and the data is unbound, so the stream receives
+                // the report as the user left it.
+                if (null != fr3Result)
+                    report.SaveReportToStream(fr3Result);
             } finally {
-                if (null != ds)
-                    UnLoadReportDataSource(report, ds, bindHandler);
+                Marshal.FinalReleaseComObject(report);
+                report = null;            
             }
-
-            // Saved after the designer closes and the data is unbound, so the stream receives the
-            // report as the user left it.
-            if (null != fr3Result)
-                report.SaveReportToStream(fr3Result);
-
-            Marshal.FinalReleaseComObject(report);
-            report = null;            
         }
 
         private static void LoadReportDataSource(
