@@ -27,6 +27,11 @@ namespace FRInterop {
         /// </summary>
         private static FastReportService _instance;
         private Mutex _mutex;
+        /// <summary>
+        /// Held while RegSvr or UnRegSvr runs, so that another process does not read and write the
+        /// shared count, or replace the DLL, at the same time.
+        /// </summary>
+        private Mutex _countMutex = new Mutex(false, "FRRegSvrCountMutex");
         protected bool _customRegSvr = false;
         protected string _customFileName = null;
 
@@ -145,9 +150,14 @@ namespace FRInterop {
             // Repeated calls do nothing. Set CustomRegSvr before this call, because it picks the
             // registration mode and also decides whether UnloadService unregisters.
             if (!_hasInit) {
-                if (_customRegSvr)
-                    RegSvr();
-                else
+                if (_customRegSvr) {
+                    _countMutex.WaitOne();
+                    try {
+                        RegSvr();
+                    } finally {
+                        _countMutex.ReleaseMutex();
+                    }
+                } else
                     RegSvrOnce();
                 // Set only after registration returns. If registration throws, the service stays
                 // uninitialised and Initialize is not raised.
@@ -162,8 +172,14 @@ namespace FRInterop {
         /// </summary>
         public virtual void UnloadService() {
             if (_hasInit) {
-                if (_customRegSvr)
-                    UnRegSvr();
+                if (_customRegSvr) {
+                    _countMutex.WaitOne();
+                    try {
+                        UnRegSvr();
+                    } finally {
+                        _countMutex.ReleaseMutex();
+                    }
+                }
                 _hasInit = false;
 
                 if (null != Unload) Unload(this, EventArgs.Empty);
