@@ -88,12 +88,10 @@ namespace FRInterop {
         /// </summary>
         /// <param name="report">Fastreport中对应Delphi的ReportComponent</param>
         public void UnbindFromReport(FastReport.TfrxReportClass report) {
-            // Each table is detached from the report before disposal. FrxDataTable must implement
-            // IDisposable, or the as-cast yields null.
+            // Each table is detached from the report before disposal.
             foreach (FrxDataTable tb in _tables) {
                 tb.AssignToReport(false, report);
-                IDisposable disporeTb = tb as IDisposable;
-                disporeTb.Dispose();
+                tb.Dispose();
             }
             _tables.Clear();            
         }
