@@ -4,23 +4,19 @@ namespace FRInterop {
     /// </summary>
     public static class RegSvrExWrapper {
         public static bool DllRegisterServerEx(string path, bool currentUser) {
-            int hr = COMRegSvrEx.RegisterCOMDll(path, false, currentUser);
-            return hr >= 0 ? true : false;
+            return COMRegSvrEx.RegisterCOMDll(path, false, currentUser) >= 0;
         }
 
         public static bool DllRegisterServerEx(string path) {
-            int hr = COMRegSvrEx.RegisterCOMDll(path, false, true);
-            return hr >= 0 ? true : false;
+            return COMRegSvrEx.RegisterCOMDll(path, false, true) >= 0;
         }
 
         public static bool DllUnRegisterServerEx(string path, bool currentUser) {
-            int hr = COMRegSvrEx.RegisterCOMDll(path, true, currentUser);
-            return hr >= 0 ? true : false;
+            return COMRegSvrEx.RegisterCOMDll(path, true, currentUser) >= 0;
         }
 
         public static bool DllUnRegisterServerEx(string path) {
-            int hr = COMRegSvrEx.RegisterCOMDll(path, true, true);
-            return hr >= 0 ? true : false;
+            return COMRegSvrEx.RegisterCOMDll(path, true, true) >= 0;
         }
     }
 }
