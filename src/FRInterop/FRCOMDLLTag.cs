@@ -30,17 +30,13 @@ namespace FRInterop {
         }
 
         private static string GenRandomFileName(string path) {
-            string str;
-            string name;
             string fileName;
 
             //确保不会出现文件名相同的情况
             do {
                 // The existence check is separate from the CreateNew, so a file appearing in
                 // between makes GenFile throw rather than overwrite it.
-                str = RandomShortName(8);
-                name = "tmp";
-                fileName = str + "." + name;
+                fileName = RandomShortName(8) + ".tmp";
             } while (File.Exists(Path.Combine(path, fileName)));
             return fileName;
         }
@@ -51,7 +47,7 @@ namespace FRInterop {
                 // About half the characters are digits, a quarter upper-case and a quarter
                 // lower-case letters, giving names like "a3Kx0Qb7.tmp".
                 result += (char)(random.Next(0, 2) == 0 ? random.Next(0, 9).ToString()[0]
-                    : random.Next(0, 2) == 0 ? ((ushort)random.Next(65, 90)) : ((ushort)random.Next(97, 122)));
+                    : random.Next(0, 2) == 0 ? random.Next(65, 90) : random.Next(97, 122));
             }
 
             return result;
