@@ -59,10 +59,10 @@ namespace FastReport {
             IConnectionPoint ppCP = null;
             Guid riid = new Guid(new byte[] { 
                 0xce, 0x8f, 0xd1, 0x59, 0x87, 0x83, 0x98, 0x4b, 0xb7, 0x2e, 0xe5, 0xc5, 0x3a, 0xb6, 0x57,
-                90
+                0x5a
              });
             this.m_ConnectionPointContainer.FindConnectionPoint(ref riid, out ppCP);
-            this.m_ConnectionPoint = (IConnectionPoint) ppCP;
+            this.m_ConnectionPoint = ppCP;
             this.m_aEventSinkHelpers = new ArrayList();
         }
 
@@ -215,11 +215,11 @@ namespace FastReport {
         }
 
         /// <summary>
-        /// param0 must implement IConnectionPointContainer, or the cast throws.
+        /// pContainer must implement IConnectionPointContainer, or the cast throws.
         /// </summary>
-        public IfrxPreviewEvents_EventProvider(object param0)
+        public IfrxPreviewEvents_EventProvider(object pContainer)
         {
-            this.m_ConnectionPointContainer = (IConnectionPointContainer) param0;
+            this.m_ConnectionPointContainer = (IConnectionPointContainer) pContainer;
         }
     }
 }

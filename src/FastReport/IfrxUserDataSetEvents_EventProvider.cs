@@ -38,7 +38,7 @@ namespace FastReport
 		  
 			m_ConnectionPointContainer.FindConnectionPoint(
 				ref tmpGuid, out pCP);
-			m_ConnectionPoint = (IConnectionPoint)pCP;
+			m_ConnectionPoint = pCP;
 			m_aEventSinkHelpers = new ArrayList();
 		}
 
